@@ -32,7 +32,7 @@ namespace drabevan.EventRedirector.Applet.Control {
             cmbEventLogName.Items.Clear();
             // Filled with the event logs that exist on this machine. The display member is the
             // display name, while the stored name is EventLog.Log.
-            cmbEventLogName.Items.AddRange(EventLog.GetEventLogs());
+            cmbEventLogName.Items.AddRange(System.Diagnostics.EventLog.GetEventLogs());
             cmbEventLogName.DisplayMember = "LogDisplayName";
             cmbEventLogName.EndUpdate();
             radioLogError.Tag = EventLogEntryType.Error;
@@ -84,7 +84,7 @@ namespace drabevan.EventRedirector.Applet.Control {
             this.Model.RegExpFlag = this.chkRegExp.Checked;
             // SelectedItem is null when the user typed a name, so the typed text is stored as the
             // log name.
-            EventLog el = this.cmbEventLogName.SelectedItem as EventLog;
+            System.Diagnostics.EventLog el = this.cmbEventLogName.SelectedItem as System.Diagnostics.EventLog;
             if(el != null) {
                 this.Model.EventLogName = el.Log;
             } else {
