@@ -42,9 +42,9 @@ namespace drabevan.EventRedirector.Timer
             // 指定時間と現在時刻の差を秒に変換
             TimeSpan span = now - currentDateTime_;
             // Whole seconds only. Example: interval 10, base 12:00:00, now 12:00:25 gives a span
-            // of 25, num = 25/10+1 = 3, and a next time of 12:00:30. Less than one second elapsed
-            // keeps the base unchanged.
-            if ((int)span.TotalSeconds > 0)
+            // of 25, num = 25/10+1 = 3, and a next time of 12:00:30, the first one after now. Less
+            // than one second elapsed gives num = 1; a base still ahead of now is kept.
+            if (span.TotalSeconds >= 0)
             {
                 int num = ((int)span.TotalSeconds / interval_) + 1;
                 currentDateTime_ = currentDateTime_.AddSeconds(interval_ * num);

@@ -50,15 +50,18 @@ namespace drabevan.EventRedirector.Timer
 
             public bool RemoveItem(TimerItem item)
             {
-                for (int index = 0; index < this.Values.Count; index++)
+                lock (this)
                 {
-                    if (this.Values[index] == item)
+                    for (int index = 0; index < this.Values.Count; index++)
                     {
-                        this.RemoveAt(index);
-                        return true;
+                        if (this.Values[index] == item)
+                        {
+                            this.RemoveAt(index);
+                            return true;
+                        }
                     }
+                    return false;
                 }
-                return false;
             }
         }
 
