@@ -550,10 +550,11 @@ namespace drabevan.EventRedirector.Applet
                 {
                     if (importDialog.ShowDialog() == DialogResult.OK)
                     {
+                        string sourceFile = serviceNode_.Model.SourceFilePath;
                         initializeFormData(importDialog.FileName);
                         if (serviceNode_.Model != null)
                         {
-                            serviceNode_.Model.SourceFilePath = configFile_;
+                            serviceNode_.Model.SourceFilePath = sourceFile;
                             serviceNode_.Model.Modified = true;
                         }
                     }
