@@ -37,9 +37,20 @@ namespace drabevan.EventRedirector.Tests
             {
                 return new List<EventLogEntry>();
             }
-            using (System.Diagnostics.EventLog log = new System.Diagnostics.EventLog(logName))
+            // Mono's file-backed log throws on an entry that is being written: read again.
+            for (int attempt = 0; ; attempt++)
             {
-                return log.Entries.Cast<EventLogEntry>().Where(e => e.Source == source).ToList();
+                try
+                {
+                    using (System.Diagnostics.EventLog log = new System.Diagnostics.EventLog(logName))
+                    {
+                        return log.Entries.Cast<EventLogEntry>().Where(e => e.Source == source).ToList();
+                    }
+                }
+                catch (NullReferenceException) when (attempt < 20)
+                {
+                    Thread.Sleep(100);
+                }
             }
         }
 
