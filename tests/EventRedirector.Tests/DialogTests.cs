@@ -28,7 +28,7 @@ namespace drabevan.EventRedirector.Tests
             {
                 savedImagePath_ = key.GetValue("ImagePath");
                 savedStart_ = key.GetValue("Start");
-                key.SetValue("ImagePath", typeof(EventRedirectorService).Assembly.Location);
+                key.SetValue("ImagePath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EventRedirector.exe"));
                 key.SetValue("Start", 3, RegistryValueKind.DWord);
             }
         }
