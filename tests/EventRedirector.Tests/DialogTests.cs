@@ -67,7 +67,7 @@ namespace drabevan.EventRedirector.Tests
             LogFileChecker other = new LogFileChecker();
             other.Name = "db";
             model.AddChecker(other);
-            string path = Path.Combine(Path.GetTempPath(), "evr-" + Guid.NewGuid().ToString("N"), "config.xml");
+            string path = Path.Combine(EventLogAssert.NewFolder(), "config.xml");
             model.Serialize(path);
             return path;
         }

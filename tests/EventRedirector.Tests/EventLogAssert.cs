@@ -21,9 +21,17 @@ namespace drabevan.EventRedirector.Tests
         /// </summary>
         public static string NewLogFile(out string directory)
         {
-            directory = Path.Combine(Path.GetTempPath(), "evr-" + Guid.NewGuid().ToString("N"));
+            directory = NewFolder();
             Directory.CreateDirectory(directory);
             return Path.Combine(directory, "t" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".log");
+        }
+
+        /// <summary>
+        /// A path for a folder of the test's own, not yet made.
+        /// </summary>
+        public static string NewFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), "evr-" + Guid.NewGuid().ToString("N"));
         }
 
         public static void Append(string path, params string[] lines)

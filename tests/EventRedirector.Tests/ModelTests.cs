@@ -28,7 +28,7 @@ namespace drabevan.EventRedirector.Tests
             checker.AddRedirector(new EventLogRedirector());
             model.AddChecker(checker);
             model.AddChecker(new LogFileChecker());
-            string path = Path.Combine(Path.GetTempPath(), "evr-" + System.Guid.NewGuid().ToString("N"), "config.xml");
+            string path = Path.Combine(EventLogAssert.NewFolder(), "config.xml");
 
             model.Serialize(path);
             ReportModel read = ReportModel.Deserialize(path);
@@ -50,7 +50,7 @@ namespace drabevan.EventRedirector.Tests
         [Fact]
         public void MissingConfigFileGivesEmptyModelThatSavesThere()
         {
-            string path = Path.Combine(Path.GetTempPath(), "evr-" + System.Guid.NewGuid().ToString("N"), "new.xml");
+            string path = Path.Combine(EventLogAssert.NewFolder(), "new.xml");
             ReportModel model = ReportModel.Deserialize(path);
             Assert.Empty(model.LogFileCheckers);
             model.AddChecker(new LogFileChecker());
