@@ -285,6 +285,11 @@ namespace drabevan.EventRedirector.Tests
         [Fact]
         public void RedirectorPageEditsTheRedirector()
         {
+            // On a new machine Mono's file-backed event log has no log until a source is made.
+            if (!System.Diagnostics.EventLog.SourceExists("EventRedirector.Tests"))
+            {
+                System.Diagnostics.EventLog.CreateEventSource("EventRedirector.Tests", "Application");
+            }
             string config = NewConfigFile();
             using (CplApplForm form = Open(config))
             {
