@@ -59,13 +59,13 @@ namespace drabevan.EventRedirector.FileCheck {
 
 
         public override void Dispose() {
-            fileMap_.Clear();
-
             // Events are turned off before disposal so that no change notice arrives after the map
             // is cleared.
             fsWatcher_.EnableRaisingEvents = false;
             fsWatcher_.Dispose();
             fsWatcher_ = null;
+
+            fileMap_.Clear();
         }
 
         public override bool Monitor {
@@ -78,18 +78,20 @@ namespace drabevan.EventRedirector.FileCheck {
         }
 
         private void onFileChange(object source, FileSystemEventArgs e) {
-            // A file that appears after construction gets an entry with lastSize 0, so its whole
-            // content counts as new on the first change.
-            FileCheckElement element = fileMap_.Get(e.FullPath);
-            long newSize = new FileInfo(e.FullPath).Length;
-            // Only growth is reported. If a file shrinks or is replaced by a smaller one, nothing
-            // is raised, and lastSize simply resets to the new size.
-            if(element.lastSize < newSize) {
-                // FileWritten is invoked without a null check, so at least one handler must be
-                // attached before monitoring starts.
-                FileWritten.Invoke(this, e.FullPath, element.lastSize);
+            lock(fileMap_) {
+                // A file that appears after construction gets an entry with lastSize 0, so its
+                // whole content counts as new on the first change.
+                FileCheckElement element = fileMap_.Get(e.FullPath);
+                long newSize = new FileInfo(e.FullPath).Length;
+                // Only growth is reported. If a file shrinks or is replaced by a smaller one,
+                // nothing is raised, and lastSize simply resets to the new size.
+                if(element.lastSize < newSize) {
+                    // FileWritten is invoked without a null check, so at least one handler must be
+                    // attached before monitoring starts.
+                    FileWritten.Invoke(this, e.FullPath, element.lastSize);
+                }
+                element.lastSize = newSize;
             }
-            element.lastSize = newSize;
         }
     }
 }

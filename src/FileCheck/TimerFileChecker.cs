@@ -24,8 +24,9 @@ namespace drabevan.EventRedirector.FileCheck {
 
         public override bool Monitor {
             set {
-                // The polling timer runs alongside the watcher, so one write can be reported by
-                // both. The second check finds no growth, so it is not reported twice.
+                // The polling timer runs alongside the watcher, so one write can be seen by both.
+                // Both check under the map's lock, so the second finds no growth and it is not
+                // reported twice.
                 base.Monitor = value;
                 if(value) {
                     startMonitor();
@@ -53,14 +54,19 @@ namespace drabevan.EventRedirector.FileCheck {
             long newSize;
             // Only files known at construction or seen through a change notice are polled. A new
             // file that never raises a notice is not polled.
-            foreach(FileCheckElement element in this.fileMap_.Values) {
-                // FileInfo.Length throws if a polled file was deleted, which stops the rest of the
-                // loop on this tick.
-                newSize = new System.IO.FileInfo(element.filePath).Length;
-                if(element.lastSize < newSize) {
-                    FileWritten.Invoke(this, element.filePath, element.lastSize);
+            lock(this.fileMap_) {
+                foreach(FileCheckElement element in this.fileMap_.Values) {
+                    // A polled file that was deleted is skipped, and the rest are still polled.
+                    System.IO.FileInfo fi = new System.IO.FileInfo(element.filePath);
+                    if(!fi.Exists) {
+                        continue;
+                    }
+                    newSize = fi.Length;
+                    if(element.lastSize < newSize) {
+                        FileWritten.Invoke(this, element.filePath, element.lastSize);
+                    }
+                    element.lastSize = newSize;
                 }
-                element.lastSize = newSize;
             }
         }
     }

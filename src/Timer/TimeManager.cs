@@ -10,8 +10,8 @@ namespace drabevan.EventRedirector.Timer
     public class TimeManager
     {
         /// <summary>
-        /// Keyed by next run time; SortedList rejects duplicate keys, so two items due at the same
-        /// instant make Add throw.
+        /// Keyed by next run time; SortedList rejects duplicate keys, so an item due at the same
+        /// instant as another is keyed one tick later.
         /// </summary>
         private class TimerQueue : SortedList<DateTime, TimerItem>
         {
@@ -23,7 +23,9 @@ namespace drabevan.EventRedirector.Timer
                 {
                     lock (this)
                     {
-                        this.Add(nextTime.Value, item);
+                        DateTime key = nextTime.Value;
+                        while (this.ContainsKey(key)) key = key.AddTicks(1);
+                        this.Add(key, item);
                     }
                 }
             }
@@ -98,7 +100,12 @@ namespace drabevan.EventRedirector.Timer
             if (this.myThread_ != null)
             {
                 this.terminateSignal.Set();
-                this.myThread_.Join(joinTimeout);
+                // The worker thread itself, stopping from a time-up handler, cannot wait for
+                // itself; it ends at its next wait.
+                if (this.myThread_ != Thread.CurrentThread)
+                {
+                    this.myThread_.Join(joinTimeout);
+                }
                 this.myThread_ = null;
             }
         }
