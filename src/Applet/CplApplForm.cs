@@ -70,11 +70,12 @@ namespace drabevan.EventRedirector.Applet
 
         /// <summary>
         /// Only Remove and Apply are refreshed while a service model exists; the other buttons keep
-        /// their state until the service is gone, then all are disabled.
+        /// their state until the service is gone, then all are disabled, as they are when the
+        /// config file could not be read.
         /// </summary>
         public void updateComponentStatus()
         {
-            if (serviceNode_.Service != null)
+            if (serviceNode_ != null && serviceNode_.Service != null)
             {
                 LogFileCheckerNode checkerNode
                     = treeOption.SelectedNode as LogFileCheckerNode;
@@ -177,7 +178,7 @@ namespace drabevan.EventRedirector.Applet
             // 
             // btnImport
             // 
-            this.btnImport.DialogResult = DialogResult.OK;
+            this.btnImport.DialogResult = DialogResult.None;
             this.btnImport.Location = new System.Drawing.Point(10, 344);
             this.btnImport.Name = "btnImport";
             this.btnImport.Size = new System.Drawing.Size(83, 23);
@@ -188,7 +189,7 @@ namespace drabevan.EventRedirector.Applet
             // 
             // btnExport
             // 
-            this.btnExport.DialogResult = DialogResult.OK;
+            this.btnExport.DialogResult = DialogResult.None;
             this.btnExport.Location = new System.Drawing.Point(99, 344);
             this.btnExport.Name = "btnExport";
             this.btnExport.Size = new System.Drawing.Size(83, 23);
@@ -249,7 +250,7 @@ namespace drabevan.EventRedirector.Applet
             // 
             // btnRemove
             // 
-            this.btnRemove.DialogResult = DialogResult.OK;
+            this.btnRemove.DialogResult = DialogResult.None;
             this.btnRemove.Location = new System.Drawing.Point(99, 301);
             this.btnRemove.Name = "btnRemove";
             this.btnRemove.Size = new System.Drawing.Size(83, 23);
@@ -260,7 +261,7 @@ namespace drabevan.EventRedirector.Applet
             // 
             // btnAdd
             // 
-            this.btnAdd.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.btnAdd.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btnAdd.Location = new System.Drawing.Point(10, 301);
             this.btnAdd.Name = "btnAdd";
             this.btnAdd.Size = new System.Drawing.Size(83, 23);
@@ -308,8 +309,8 @@ namespace drabevan.EventRedirector.Applet
             try
             {
                 InitializeComponent();
-                initializeFormData(configFile);
                 setIdleHandler();
+                initializeFormData(configFile);
             }
             catch (Exception re)
             {
@@ -568,7 +569,7 @@ namespace drabevan.EventRedirector.Applet
 
         private bool checkToDiscard()
         {
-            if (!serviceNode_.DataModified)
+            if (serviceNode_ == null || !serviceNode_.DataModified)
             {
                 return true;
             }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using drabevan.EventRedirector.Applet;
+using drabevan.EventRedirector.Applet.Node;
 using drabevan.EventRedirector.Model;
 using Microsoft.Win32;
 using Xunit;
@@ -117,7 +118,7 @@ namespace drabevan.EventRedirector.Tests
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 100;
             timer.Tick += delegate {
-                Form prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                Form prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && !(f is CplApplForm));
                 if (prompt != null)
                 {
                     timer.Dispose();
@@ -280,6 +281,15 @@ namespace drabevan.EventRedirector.Tests
                 Assert.Equal(5, saved.CheckInterval);
                 Assert.Equal(new[] { "新規イベントログ定義" }, saved.Redirectors.Select(r => r.Name).ToArray());
             }
+
+            // A stored interval below the page's range, meaning no periodic check, still opens.
+            LogFileChecker unpolled = new LogFileChecker();
+            unpolled.CheckInterval = -1;
+            using (System.Windows.Forms.Control page = new LogFileCheckerNode(unpolled).getEditControl())
+            {
+                Assert.False(Find<CheckBox>(page, "chkUseTimer").Checked);
+                Assert.Equal(0, Find<NumericUpDown>(page, "numInterval").Value);
+            }
         }
 
         [Fact]
@@ -338,6 +348,52 @@ namespace drabevan.EventRedirector.Tests
                 Assert.False(form.Visible);
                 Assert.Equal(3, ReportModel.Deserialize(config).LogFileCheckers.Length);
             }
+
+            // Without the service installed, the closing prompt and saving rest on the config.
+            ServiceNode uninstalled = new ServiceNode(null, ReportModel.Deserialize(config));
+            Assert.False(uninstalled.DataModified);
+            uninstalled.Model.AddChecker(new LogFileChecker());
+            Assert.True(uninstalled.DataModified);
+            uninstalled.SaveData();
+            Assert.Equal(4, ReportModel.Deserialize(config).LogFileCheckers.Length);
+
+            // A config file that can't be read leaves only Cancel, and it closes the dialog.
+            File.WriteAllText(config, "not xml");
+            Answer(Press("OK"));
+            using (CplApplForm form = Open(config))
+            {
+                Assert.False(Find<Button>(form, "btnAdd").Enabled);
+                Click(form, "btnCancel");
+                Assert.False(form.Visible);
+            }
+        }
+
+        [Fact]
+        public void ButtonsBesideOkAndCancelKeepTheModalDialogOpen()
+        {
+            string config = NewConfigFile();
+            var results = new System.Collections.Generic.List<DialogResult>();
+            using (CplApplForm form = new CplApplForm(config))
+            {
+                form.Shown += delegate {
+                    Answer(ChooseFile(Path.Combine(Path.GetDirectoryName(config), "exported.xml"), "Save"));
+                    Click(form, "btnExport");
+                    results.Add(form.DialogResult);
+                    Answer(Press("Cancel"));
+                    Click(form, "btnImport");
+                    results.Add(form.DialogResult);
+                    Select(form, ServiceNode(form).Nodes[0]);
+                    Answer(Press("Cancel"));
+                    Click(form, "btnRemove");
+                    results.Add(form.DialogResult);
+                    Click(form, "btnAdd");
+                    results.Add(form.DialogResult);
+                    Answer(Press("Yes"));
+                    form.Close();
+                };
+                form.ShowDialog();
+            }
+            Assert.Equal(Enumerable.Repeat(DialogResult.None, 4), results);
         }
 
         [Fact]

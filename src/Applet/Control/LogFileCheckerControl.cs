@@ -289,9 +289,9 @@ namespace drabevan.EventRedirector.Applet.Control
             // An interval of zero or less means no periodic check, so the checkbox is set from the
             // sign.
             chkUseTimer.Checked = Model.CheckInterval > 0;
-            // numInterval accepts 0 to 999, and a model value outside that range makes this
-            // assignment throw ArgumentOutOfRangeException.
-            numInterval.Value = Model.CheckInterval;
+            // numInterval accepts 0 to 999, so a model value outside that range is shown as the
+            // nearest bound.
+            numInterval.Value = Math.Max(numInterval.Minimum, Math.Min(numInterval.Maximum, Model.CheckInterval));
 
             // リダイレクト定義表示
             lstRedirectors.BeginUpdate();

@@ -265,9 +265,9 @@ namespace drabevan.EventRedirector.Applet.Control
             {
                 changeMethod();
                 model_.Service.WaitForStatus(status, statusTimeout_);
-                // This refreshes only the status label and start mode. Button states change only
-                // through updateComponentStatus.
-                setComponentData();
+                // This refreshes only the status label, so an unsaved start mode stays. Button
+                // states change only through updateComponentStatus.
+                lblStatus.Status = model_.Service.Status;
             }
             finally
             {
@@ -319,6 +319,7 @@ namespace drabevan.EventRedirector.Applet.Control
                 Add(ServiceControllerStatus.Paused, "一時停止");
                 Add(ServiceControllerStatus.PausePending, "一時停止中");
                 Add(ServiceControllerStatus.Running, "開始");
+                Add(ServiceControllerStatus.StartPending, "開始中");
                 Add(ServiceControllerStatus.Stopped, "停止");
                 Add(ServiceControllerStatus.StopPending, "停止中");
             }

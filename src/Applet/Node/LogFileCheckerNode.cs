@@ -52,11 +52,11 @@ namespace drabevan.EventRedirector.Applet.Node
         }
 
         /// <summary>
-        /// Removing from Nodes during the foreach changes the collection being enumerated.
+        /// Enumerates a copy of Nodes, since matching children are removed from Nodes.
         /// </summary>
         public void RemoveChildNode(EventLogRedirector redirector)
         {
-            foreach (TreeNode node in Nodes)
+            foreach (TreeNode node in new System.Collections.ArrayList(Nodes))
             {
                 EventLogRedirectorNode src = node as EventLogRedirectorNode;
                 if ((src != null) && (src.Model == redirector))

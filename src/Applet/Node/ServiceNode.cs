@@ -19,8 +19,8 @@ namespace drabevan.EventRedirector.Applet.Node {
             this.model_ = model;
             this.SelectedImageIndex = 0;
             this.ImageIndex = 0;
-            // A null service means it is not installed. DataModified, SaveData and the edit
-            // control still use service_ without a null check.
+            // A null service means it is not installed; DataModified and SaveData then cover the
+            // report model alone.
             if(service != null) {
                 this.Text = service.ServiceName;
             } else {
@@ -39,7 +39,7 @@ namespace drabevan.EventRedirector.Applet.Node {
         /// </summary>
         public bool DataModified {
             get {
-                if(service_.Modified) {
+                if(service_ != null && service_.Modified) {
                     return true;
                 }
                 if(model_ != null) {
@@ -48,14 +48,18 @@ namespace drabevan.EventRedirector.Applet.Node {
                 return false;
             }
             set {
-                service_.Modified = value;
+                if(service_ != null) {
+                    service_.Modified = value;
+                }
                 if(model_ != null) {
                     model_.Modified = value;
                 }
             }
         }
         public void SaveData() {
-            service_.Save();
+            if(service_ != null) {
+                service_.Save();
+            }
             if(model_ != null) {
                 model_.Save();
             }
