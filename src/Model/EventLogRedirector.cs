@@ -65,7 +65,10 @@ namespace drabevan.EventRedirector.Model
                 {
                     // If the display name cannot be read, InvalidOperationException is caught and
                     // the raw log name is returned.
-                    return new System.Diagnostics.EventLog(EventLogName).LogDisplayName;
+                    using (System.Diagnostics.EventLog log = new System.Diagnostics.EventLog(EventLogName))
+                    {
+                        return log.LogDisplayName;
+                    }
                 }
                 catch (InvalidOperationException)
                 {

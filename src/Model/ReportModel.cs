@@ -57,11 +57,10 @@ namespace drabevan.EventRedirector.Model {
                 Directory.CreateDirectory(directory);
             }
             XmlSerializer serializer = new XmlSerializer(typeof(ReportModel));
-            // If Serialize throws, Close is never reached and the file stays open.
-            TextWriter writer = new StreamWriter(filePath);
-
-            serializer.Serialize(writer, this);
-            writer.Close();
+            // The writer is closed even when Serialize throws.
+            using(TextWriter writer = new StreamWriter(filePath)) {
+                serializer.Serialize(writer, this);
+            }
         }
         public static ReportModel Deserialize() {
             return Deserialize(null);

@@ -79,14 +79,20 @@ namespace drabevan.EventRedirector.Model
             serviceController_ = new ServiceController(serviceName, machineName);
             // If the service key cannot be opened, OpenSubKey returns null and this line throws,
             // so GetModel returns null.
-            startMode_ = (ServiceStartMode)getStartModeKey(false).GetValue("Start");
+            using (RegistryKey key = getStartModeKey(false))
+            {
+                startMode_ = (ServiceStartMode)key.GetValue("Start");
+            }
         }
 
         public void Save()
         {
             // Writes the Start value as a DWORD. The page notes that the change takes effect after
             // a restart.
-            getStartModeKey(true).SetValue("Start", (int)startMode_, RegistryValueKind.DWord);
+            using (RegistryKey key = getStartModeKey(true))
+            {
+                key.SetValue("Start", (int)startMode_, RegistryValueKind.DWord);
+            }
         }
 
         private RegistryKey getStartModeKey(bool update)
