@@ -10,15 +10,23 @@ namespace drabevan.EventRedirector.Tests
 {
     public class TimerTests
     {
-        [Fact]
-        public void AnIntervalItemRunsOnceForEachIntervalThatPasses()
+        /// <summary>
+        /// Queues an item with a one second interval for the given time and counts its runs.
+        /// </summary>
+        static int RunsOfAnIntervalItem(int milliseconds)
         {
             int calls = 0;
             IntervalTimerItem item = new IntervalTimerItem((i, t) => Interlocked.Increment(ref calls), 1);
             TimeManager.AddTimerItem(item);
-            Thread.Sleep(3500);
+            Thread.Sleep(milliseconds);
             TimeManager.RemoveTimerItem(item);
-            Assert.InRange(calls, 2, 5);
+            return calls;
+        }
+
+        [Fact]
+        public void AnIntervalItemRunsOnceForEachIntervalThatPasses()
+        {
+            Assert.InRange(RunsOfAnIntervalItem(3500), 2, 5);
         }
 
         /// <summary>
@@ -83,12 +91,7 @@ namespace drabevan.EventRedirector.Tests
                 Thread.Sleep(2500);
                 Assert.Equal(new[] { "E1 one", "two WARN" },
                     EventLogAssert.WaitFor("Application", Path.GetFileName(path), 2).Select(e => e.Message).ToArray());
-                int calls = 0;
-                IntervalTimerItem probe = new IntervalTimerItem((i, t) => Interlocked.Increment(ref calls), 1);
-                TimeManager.AddTimerItem(probe);
-                Thread.Sleep(2000);
-                TimeManager.RemoveTimerItem(probe);
-                Assert.NotEqual(0, calls);
+                Assert.NotEqual(0, RunsOfAnIntervalItem(2000));
             }
             finally
             {
