@@ -75,14 +75,14 @@ namespace drabevan.EventRedirector.LogFile
         public void ReadData()
         {
             // ファイルを開く
-            FileStream fileStram = new FileStream(filePath_, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            FileStream fileStream = new FileStream(filePath_, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             // 指定位置に移動
-            fileStram.Seek(fileOffset_, System.IO.SeekOrigin.Begin);
+            fileStream.Seek(fileOffset_, System.IO.SeekOrigin.Begin);
 
             // Decodes with the system ANSI code page.
             Encoding enc = System.Text.Encoding.Default;
             // ファイルを開き、1行ずつ登録されているフィルタに対して行を送る.
-            using (TextReader reader = new StreamReader(fileStram, enc))
+            using (TextReader reader = new StreamReader(fileStream, enc))
             {
                 // fileOffset_ is never advanced here, so every call reads again from the same
                 // starting point.
