@@ -72,12 +72,12 @@ namespace drabevan.EventRedirector.Timer
             Wait_Terminate, Wait_DataUpdate, Wait_Timeout
         };
 
-        static private TimeManager this_ = null;
+        static private TimeManager instance_ = null;
         static private object locker_ = new object();
         /// <summary>
-        /// -1 makes stop wait without limit for the worker thread to finish.
+        /// stop waits without limit for the worker thread to finish.
         /// </summary>
-        private const int joinTimeout = -1;
+        private const int joinTimeout = Timeout.Infinite;
 
         private TimeManager()
         {
@@ -200,12 +200,12 @@ namespace drabevan.EventRedirector.Timer
         {
             lock (locker_)
             {
-                if (this_ == null)
+                if (instance_ == null)
                 {
-                    this_ = new TimeManager();
+                    instance_ = new TimeManager();
                 }
             }
-            return this_;
+            return instance_;
         }
 
         /// <summary>
