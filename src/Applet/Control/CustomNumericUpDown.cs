@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace drabevan.EventRedirector.Applet.Control {
     public class CustomNumericUpDown : NumericUpDown {
-        public event EventHandler TextChanged {
+        public new event EventHandler TextChanged {
             add {
                 textChangedHandler_ += value;
             }
@@ -15,7 +15,7 @@ namespace drabevan.EventRedirector.Applet.Control {
         /// The TextChanged event declared above hides the base event; handlers go here and are
         /// raised on every keystroke in the inner text box, before the base handling.
         /// </summary>
-        public event EventHandler textChangedHandler_;
+        private EventHandler textChangedHandler_;
         protected override void OnTextBoxTextChanged(object source, EventArgs e) {
             if (textChangedHandler_ != null) {
                 textChangedHandler_.Invoke(source, e);
