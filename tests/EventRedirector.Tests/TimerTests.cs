@@ -65,12 +65,7 @@ namespace drabevan.EventRedirector.Tests
         {
             TimeManager.AddTimerItem(new IntervalTimerItem((i, t) => TimeManager.RemoveTimerItem(i), 1));
             Thread.Sleep(2500);
-            int calls = 0;
-            IntervalTimerItem item = new IntervalTimerItem((i, t) => Interlocked.Increment(ref calls), 1);
-            TimeManager.AddTimerItem(item);
-            Thread.Sleep(2500);
-            Assert.NotEqual(0, calls);
-            TimeManager.RemoveTimerItem(item);
+            Assert.NotEqual(0, RunsOfAnIntervalItem(2500));
         }
 
         [Fact]
